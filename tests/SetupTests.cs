@@ -62,9 +62,8 @@ public class SetupTests : IDisposable {
 
     [Fact]
     public void WindowOpensBorderless640x480() {
-        var p = Start("--uitest", Data, Temp);
+        Start("--uitest", Data, Temp);
         Assert.Contains("Geometry: 640x480", Xdotool("getwindowgeometry " + Window()));
-        p.Kill();
     }
 
     [Fact]
