@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.IO;
-using System.IO.Compression;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
