@@ -221,7 +221,7 @@ class SetupForm : Form {
         if (failed) {
             Color fg = closeHover ? Color.FromArgb(180, 239, 68, 68) : Color.FromArgb(120, 255, 255, 255);
             using (var b = new SolidBrush(fg))
-                e.Graphics.DrawString("✕", fClose, b, (RectangleF)closeRect, new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+                e.Graphics.DrawString("✕", fClose, b, closeRect, new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
         }
 
         // 2) gerçek baykuş (240px geniş)
