@@ -100,8 +100,7 @@ class SetupForm : Form {
         }
         try {
             SetStatus("Kurulum dosyaları hazırlanıyor…");
-            string tmp = Path.GetTempPath();
-            string workDir = Path.Combine(tmp, "DerslikoSetup");
+            string workDir = Path.Combine(Path.GetTempPath(), "DerslikoSetup");
             Directory.CreateDirectory(workDir);
             // A fixed path is reused across runs, and File.Create overwrites any earlier copy.
             tempSetupPath = Path.Combine(workDir, "dersliko-inner-setup.exe");
